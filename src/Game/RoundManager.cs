@@ -99,8 +99,8 @@ namespace torvavan.headshot.Game
 
                 m_CameraFocusInstance.Attach(
                     winner.transform,
-                    offset: Vector3.up * 0.5f,
-                    rotation: Vector3.up * 180,
+                    translationOffset: Vector3.up * 0.5f,
+                    rotationOffset: Vector3.up * 180,
                     priority: 999
                 );
             }
@@ -172,7 +172,7 @@ namespace torvavan.headshot.Game
             foreach (var player in PlayerData.All)
             {
                 player.GetComponent<PlayerLife>()?.RespawnPlayer();
-                player.GetComponentInChildren<Booster>().Downgrade(force: true);
+                player.GetComponentInChildren<Booster>().Downgrade(full: true);
                 yield return null;
                 yield return null;
             }

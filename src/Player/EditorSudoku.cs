@@ -4,15 +4,13 @@ using UnityEngine.InputSystem;
 
 namespace torvavan.headshot.Player
 {
-    /// <summary>
-    /// Input callback with an empty body.
-    /// </summary>
     public class EditorSudoku : NetworkBehaviour
     {
         public PlayerLife m_PlayerLife;
 
         public void KillMeImHereKillMeCmonDoItDoItNowKillMe(InputAction.CallbackContext context)
         {
+            if (context.ReadValue<float>() > 0) m_PlayerLife.SuicideServerRpc();
         }
     }
 }
