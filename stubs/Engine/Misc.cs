@@ -257,7 +257,7 @@ namespace UnityEngine
 
     public enum ParticleSystemStopAction { None, Disable, Destroy, Callback }
 
-    /// <summary>Plays for its duration, then stops and, set to Callback, tells its object.</summary>
+    /// <summary>Plays for its duration, then stops and, as its stop action says, tells or destroys its object.</summary>
     public class ParticleSystem : Component
     {
         public struct MainModule
@@ -293,6 +293,7 @@ namespace UnityEngine
             if (!isPlaying) return;
             isPlaying = false;
             if (m_StopAction == ParticleSystemStopAction.Callback) Engine.SendToObject(gameObject, "OnParticleSystemStopped");
+            if (m_StopAction == ParticleSystemStopAction.Destroy) Destroy(gameObject);
         }
 
         internal override void OnEngineAwake()
