@@ -27,7 +27,7 @@ namespace torvavan.headshot.Example
     public static class Scene
     {
         public static readonly Vector3[] SpawnPoints =
-            { new(-30, 0, -30), new(30, 0, -30), new(-30, 0, 30), new(30, 0, 30) };
+            { new(-15, 0, -15), new(15, 0, -15), new(-15, 0, 15), new(15, 0, 15) };
 
         public static void Build() => Engine.LoadScene(BuildObjects);
 
