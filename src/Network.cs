@@ -29,6 +29,7 @@ namespace torvavan.headshot
             // Assumes the configured transport is a UnityTransport; the cast throws otherwise.
             m_Transport = (UnityTransport)m_NetworkManager.NetworkConfig.NetworkTransport;
             RefreshConnectionDataFromSettings();
+            if (Application.isBatchMode) StartServer();
         }
 
         public void SetHostname(string hostname)
