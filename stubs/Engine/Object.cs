@@ -239,7 +239,7 @@ namespace UnityEngine
 
     public class Behaviour : Component
     {
-        [NonSerialized] bool m_Enabled = true;
+        bool m_Enabled = true;
         public bool enabled
         {
             get => m_Enabled;

@@ -13,7 +13,14 @@ namespace UnityEngine.Events
         readonly List<Action> m_Listeners = new();
         public void AddListener(Action call) => m_Listeners.Add(call);
         public void RemoveListener(Action call) => m_Listeners.Remove(call);
-        public void Invoke() { foreach (var call in m_Listeners.ToArray()) call(); }
+        public void Invoke() { foreach (var call in m_Listeners.ToArray()) Call(() => call()); }
+
+        // A listener's exception is written out and the others still run, as in Unity.
+        internal static void Call(Action call)
+        {
+            try { call(); }
+            catch (Exception e) { Debug.LogException(e); }
+        }
     }
 
     public class UnityEvent<T0> : UnityEventBase
@@ -21,7 +28,7 @@ namespace UnityEngine.Events
         readonly List<Action<T0>> m_Listeners = new();
         public void AddListener(Action<T0> call) => m_Listeners.Add(call);
         public void RemoveListener(Action<T0> call) => m_Listeners.Remove(call);
-        public void Invoke(T0 arg) { foreach (var call in m_Listeners.ToArray()) call(arg); }
+        public void Invoke(T0 arg) { foreach (var call in m_Listeners.ToArray()) UnityEvent.Call(() => call(arg)); }
     }
 }
 
