@@ -67,7 +67,7 @@ namespace UnityEngine
                 Send(behaviour, "Start");
             }
             foreach (var behaviour in running)
-                if (behaviour.m_Started && behaviour.isActiveAndEnabled) Send(behaviour, "Update");
+                if (behaviour.m_Started && behaviour.isActiveAndEnabled && !IsBeingDestroyed(behaviour)) Send(behaviour, "Update");
             ResumeCoroutines(fixedStep: false);
             Animations.ParentConstraint.EvaluateAll();
             AudioSource.Tick(deltaTime);
@@ -203,6 +203,15 @@ namespace UnityEngine
         internal static void DestroyAtEndOfFrame(Object obj)
         {
             if (obj is not null && !s_ToDestroy.Contains(obj)) s_ToDestroy.Add(obj);
+        }
+
+        static bool IsBeingDestroyed(Component component)
+        {
+            if (s_ToDestroy.Count == 0) return false;
+            if (s_ToDestroy.Contains(component)) return true;
+            for (var t = component.transform; t != null; t = t.parent)
+                if (s_ToDestroy.Contains(t.gameObject)) return true;
+            return false;
         }
 
         static void DestroyPending()
