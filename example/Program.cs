@@ -7,6 +7,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using TMPro;
 using torvavan.headshot.Player;
@@ -86,12 +87,13 @@ namespace torvavan.headshot.Example
                         Control<Button>(words[1]).onClick.Invoke();
                         return 0;
                     case "type":
-                        Control<TMP_InputField>(words[1]).text = rest;
+                        Control<TMP_InputField>(words[1]).text = Typed(line);
                         return 0;
                     case "submit":
                         var input = Control<TMP_InputField>(words[1]);
-                        input.text = rest;
-                        input.onSubmit.Invoke(rest);
+                        var text = Typed(line);
+                        input.text = text;
+                        input.onSubmit.Invoke(text);
                         return 0;
                     case "set":
                         Set(words[1], rest);
@@ -115,6 +117,9 @@ namespace torvavan.headshot.Example
             }
             return 0;
         }
+
+        /// <summary>The text typed into an input: all after its name and one space, its own spaces kept.</summary>
+        static string Typed(string line) => Regex.Match(line, @"^\s*\S+\s+\S+ ?(.*)$").Groups[1].Value;
 
         static float Number(string text) => float.Parse(text, CultureInfo.InvariantCulture);
 
