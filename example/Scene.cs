@@ -273,6 +273,7 @@ namespace torvavan.headshot.Example
             (controls.m_CameraMount, controls.m_IsOnGround, controls.m_Body) = (mount.transform, onGround, root.transform);
             (controls.m_Animator, controls.m_Head, controls.m_PlayerModifiers, controls.m_PlayerLife) =
                 (animator, head.transform, modifiers, life);
+            controls.m_JumpHeight = 5; // the script's default (1) lifts the feet 6 cm, never off the floor
             (life.m_DeathEffectsPrefab, life.m_NetworkTransform, life.m_ShootControl) = (deathFx, rootTransform, shoot);
             (life.m_PlayerControls, life.m_PlayerData, life.m_Body) = (controls, data, body);
             (life.m_CameraFocusPrefab, life.m_FartsIfNotMoving, life.m_Sniffer, life.m_ScrapPrefab) =

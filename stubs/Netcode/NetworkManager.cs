@@ -93,15 +93,13 @@ namespace Unity.Netcode
         {
             if (IsListening || !NetworkConfig.NetworkTransport.StartServer()) return false;
             IsServer = true;
+            // A host is its own client already while the scene's objects spawn, as in NGO's StartHost.
+            IsClient = host;
+            LocalClientId = ServerClientId;
             m_TimeOffset = -UnityEngine.Time.timeAsDouble;
             NameObjects();
             foreach (var sceneObject in SceneObjects()) SpawnOnServer(sceneObject, ServerClientId, false);
-            if (host)
-            {
-                IsClient = true;
-                LocalClientId = ServerClientId;
-                Approve(ServerClientId);
-            }
+            if (host) Approve(ServerClientId);
             return true;
         }
 

@@ -50,7 +50,7 @@ namespace UnityEngine.InputSystem
             {
                 try
                 {
-                    binding.target.GetType().GetMethod(binding.method)!
+                    binding.target.GetType().GetMethod(binding.method, new[] { typeof(InputAction.CallbackContext) })!
                         .Invoke(binding.target, new object[] { new InputAction.CallbackContext(value) });
                 }
                 catch (TargetInvocationException e)
