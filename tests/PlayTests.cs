@@ -87,9 +87,12 @@ namespace torvavan.headshot.Tests
             Near(before + new Vector3(3, 0, 0), head.position);
             var meter = Find<Slider>("Boost");
             Assert.Equal(0.55f, meter.value, 0.02f);
+            var fx = Find<BoostFx>("BoostingFx");
+            Assert.True(fx.m_Boosting);
             Type("Boost 0");
             Seconds(1);
             Assert.Equal(0.65f, meter.value, 0.02f);
+            Assert.False(fx.m_Boosting);
 
             Type("Shoot 0");
             Frames(3);
