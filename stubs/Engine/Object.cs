@@ -26,20 +26,20 @@ namespace UnityEngine
 
         public static void Destroy(Object obj) => Engine.DestroyAtEndOfFrame(obj);
 
-        public static T Instantiate<T>(T original) where T : Object => Instantiate(original, null, false);
-        public static T Instantiate<T>(T original, Transform parent) where T : Object => Instantiate(original, parent, false);
+        public static T Instantiate<T>(T original) where T : Object => Clone(original, null);
+        public static T Instantiate<T>(T original, Transform parent) where T : Object => Clone(original, parent);
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent = null)
             where T : Object
         {
-            return Instantiate(original, parent, false, t =>
+            return Clone(original, parent, t =>
             {
                 t.position = position;
                 t.rotation = rotation;
             });
         }
 
-        static T Instantiate<T>(T original, Transform parent, bool _, Action<Transform> place = null) where T : Object
+        static T Clone<T>(T original, Transform parent, Action<Transform> place = null) where T : Object
         {
             var source = original is Component c ? c.gameObject : (GameObject)(Object)original;
             var map = new Dictionary<object, object>();
