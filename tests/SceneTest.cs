@@ -68,8 +68,7 @@ namespace torvavan.headshot.Tests
         protected static void Press(PlayerData player, string action, object value)
         {
             foreach (var binding in player.GetComponent<PlayerInput>().bindings.Where(b => b.action == action))
-                binding.target.GetType().GetMethod(binding.method, new[] { typeof(InputAction.CallbackContext) })!
-                    .Invoke(binding.target, new object[] { new InputAction.CallbackContext(value) });
+                binding.Invoke(value);
         }
     }
 }

@@ -136,10 +136,12 @@ namespace Unity.Netcode
             ClientLeft(clientId);
         }
 
+        IEnumerable<GameObject> Prefabs => new[] { NetworkConfig.PlayerPrefab }.Concat(NetworkConfig.Prefabs);
+
         // Prefabs are numbered by their place in the config, scene objects by their place in the scene.
         void NameObjects()
         {
-            var prefabs = new[] { NetworkConfig.PlayerPrefab }.Concat(NetworkConfig.Prefabs).ToList();
+            var prefabs = Prefabs.ToList();
             for (var i = 0; i < prefabs.Count; i++) prefabs[i].GetComponent<NetworkObject>().GlobalObjectIdHash = (uint)i + 1;
             var index = SceneHashBase;
             foreach (var sceneObject in Engine.Live<NetworkObject>().Where(o => o.GlobalObjectIdHash == 0 || o.IsSceneObject))
@@ -414,8 +416,7 @@ namespace Unity.Netcode
             var networkObject = Engine.Live<NetworkObject>().FirstOrDefault(o => o.IsSceneObject && o.GlobalObjectIdHash == hash);
             if (networkObject == null)
             {
-                var prefab = new[] { NetworkConfig.PlayerPrefab }.Concat(NetworkConfig.Prefabs)
-                    .First(p => p.GetComponent<NetworkObject>().GlobalObjectIdHash == hash);
+                var prefab = Prefabs.First(p => p.GetComponent<NetworkObject>().GlobalObjectIdHash == hash);
                 networkObject = Object.Instantiate(prefab, position, rotation).GetComponent<NetworkObject>();
             }
             networkObject.NetworkObjectId = id;

@@ -74,6 +74,7 @@ namespace Unity.Netcode
         /// <summary>Names the prefab or scene object, so a client makes the same object the server spawned.</summary>
         public uint GlobalObjectIdHash;
         [NonSerialized] internal NetworkBehaviour[] m_Behaviours;
+        [NonSerialized] NetworkTransform[] m_Transforms;
         [NonSerialized] internal bool m_Announced;
 
         public ulong NetworkObjectId { get; internal set; }
@@ -90,7 +91,7 @@ namespace Unity.Netcode
         public void Despawn(bool destroy = true) => NetworkManager.Despawn(this, destroy);
 
         internal NetworkBehaviour[] Behaviours => m_Behaviours ??= GetComponentsInChildren<NetworkBehaviour>(true);
-        internal NetworkTransform[] Transforms => Behaviours.OfType<NetworkTransform>().ToArray();
+        internal NetworkTransform[] Transforms => m_Transforms ??= Behaviours.OfType<NetworkTransform>().ToArray();
 
         // Destroying a spawned object despawns it first, everywhere when on the server.
         internal override void OnEngineDestroy()

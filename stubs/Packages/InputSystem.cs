@@ -33,6 +33,10 @@ namespace UnityEngine.InputSystem
             public string action;
             public Component target;
             public string method;
+
+            public void Invoke(object value) =>
+                target.GetType().GetMethod(method, new[] { typeof(InputAction.CallbackContext) })!
+                    .Invoke(target, new object[] { new InputAction.CallbackContext(value) });
         }
 
         public List<Binding> bindings = new();
@@ -50,8 +54,7 @@ namespace UnityEngine.InputSystem
             {
                 try
                 {
-                    binding.target.GetType().GetMethod(binding.method, new[] { typeof(InputAction.CallbackContext) })!
-                        .Invoke(binding.target, new object[] { new InputAction.CallbackContext(value) });
+                    binding.Invoke(value);
                 }
                 catch (TargetInvocationException e)
                 {
