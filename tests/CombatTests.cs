@@ -89,10 +89,26 @@ namespace torvavan.headshot.Tests
             Walk(a, Scrap.All.Single().transform.position);
             var stages = a.GetComponent<Booster>().m_Stages;
             Assert.Same(stages[1], Stage(a));
-            var spot = a.transform.position;
 
-            Shoot(b, a);
+            // The target walks at a slow head along x. Each frame before launch moves the phase of
+            // the gap between the heads by one flight; the shot leaves when the target's own step,
+            // not the head's flight, will close the last of it.
+            Walk(b, new Vector3(Mathf.Sign(b.transform.position.x) * 6, 0, a.transform.position.z));
+            Face(b, a.transform.position);
+            Face(a, b.transform.position);
+            GameConfigManager.instance.m_HeadSpeedMultiplier = 0.25f;
+            float Gap() => Mathf.Abs(b.transform.position.x - a.transform.position.x) - 0.6f;
+            float Phase(float step, float flight) => Gap() % (step + flight);
+            Press(a, "Move", new Vector2(0, 1));
+            Frames(1);
+            var before = Gap();
+            Frames(1);
+            float step = before - Gap(), flight = 5 * FrameTime / 4;
+            while (Phase(step, flight) < flight + step / 8 || Phase(step, flight) > step - step / 8) Frames(1);
+            Press(b, "Shoot", 1f);
             Assert.True(Dies(a));
+            var spot = a.transform.position + 200 * Vector3.up;
+            Press(a, "Move", Vector2.zero);
             Frames(2);
             Assert.Equal(-200, a.transform.position.y, 1);
             Assert.True(Distance(Engine.Live<PlayerDeathEffects>().Single(), spot) < 0.5f);

@@ -1,5 +1,6 @@
 // Stand-in for Unity: plain physics. Every collider is an axis-aligned box; CharacterController.Move
-// stops at solid colliders, and trigger overlaps send enter, stay and exit messages.
+// stops at solid colliders and reports those it meets or overlaps, and trigger overlaps send enter,
+// stay and exit messages.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -62,20 +63,22 @@ namespace UnityEngine
         internal override Vector3 HalfSize => new(radius, Mathf.Max(height / 2, radius), radius);
         public bool isGrounded { get; private set; }
 
-        /// <summary>Moves one axis at a time, stopping each at the first solid collider in the way.</summary>
+        /// <summary>
+        /// Moves one axis at a time, stopping each at the first solid collider in the way. Reports
+        /// those blockers and the solid colliders it overlaps when the move starts or ends, once each.
+        /// </summary>
         public CollisionFlags Move(Vector3 motion)
         {
             var flags = CollisionFlags.None;
-            var hits = new List<Collider>();
+            var hits = Overlapping();
             for (var axis = 0; axis < 3; axis++)
             {
                 var delta = motion[axis];
                 if (delta == 0) continue;
                 Collider blocker = null;
                 Vector3 min = Min, max = Max;
-                foreach (var other in Engine.Live<Collider>())
+                foreach (var other in Engine.Live<Collider>().Where(IsSolidOther))
                 {
-                    if (other == this || other.isTrigger || !other.IsLive || other.transform.root == transform.root) continue;
                     Vector3 otherMin = other.Min, otherMax = other.Max;
                     var across = true;
                     for (var a = 0; a < 3; a++)
@@ -100,10 +103,15 @@ namespace UnityEngine
                 if (!hits.Contains(blocker)) hits.Add(blocker);
             }
             isGrounded = (flags & CollisionFlags.Below) != 0;
+            hits.AddRange(Overlapping().Except(hits));
             foreach (var hit in hits)
                 Engine.SendToObject(gameObject, "OnControllerColliderHit", new ControllerColliderHit(this, hit, motion));
             return flags;
         }
+
+        bool IsSolidOther(Collider other) => other != this && !other.isTrigger && other.IsLive && other.transform.root != transform.root;
+
+        List<Collider> Overlapping() => Engine.Live<Collider>().Where(other => IsSolidOther(other) && Overlaps(other)).ToList();
     }
 
     public class ControllerColliderHit
