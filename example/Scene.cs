@@ -72,6 +72,7 @@ namespace torvavan.headshot.Example
             var placeholder = Prefab("SpawnPlaceholder");
             Add<BlocksPlayerSpawn>(placeholder);
             Add<BoxCollider>(placeholder, c => (c.isTrigger, c.size, c.center) = (true, new Vector3(1, 2, 1), Vector3.up));
+            Particles(placeholder, 1, ParticleSystemStopAction.Destroy); // gone once the player stands there
             spawner.m_PlayerPlaceholderPrefab = placeholder;
 
             var floor = Obj("Floor");
@@ -219,6 +220,7 @@ namespace torvavan.headshot.Example
             var networkObject = Add<NetworkObject>(root);
             var rootTransform = Add<NetworkTransform>(root);
             var body = Add<CharacterController>(root, c => c.center = Vector3.up);
+            Add<BlocksPlayerSpawn>(root);
             var input = Add<PlayerInput>(root);
             var controls = Add<PlayerControls>(root);
             var life = Add<PlayerLife>(root);

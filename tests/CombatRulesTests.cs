@@ -59,17 +59,22 @@ namespace torvavan.headshot.Tests
         }
 
         [Fact]
-        public void SpawnPointsAvoidPlaceholdersUntilAllAreTakenThenAnyWillDo()
+        public void TheDeadNeverRespawnWhereALivingPlayerStands()
         {
             var players = new[] { Host(), Join(), Join(), Join() };
             Assert.Equal(4, players.Select(p => p.transform.position).Distinct().Count());
             Assert.All(players, p => Assert.True(AtSpawnPoint(p)));
 
-            Press(players[0], "Suicide", 1f);
-            Assert.True(Dies(players[0], 0.5f));
-            Seconds(5.5f);
-            Assert.False(players[0].GetComponent<PlayerLife>().IsDead);
-            Assert.True(AtSpawnPoint(players[0]));
+            // Three living players stand on three of the four points; only the last one is right.
+            for (var death = 0; death < 8; death++)
+            {
+                Press(players[0], "Suicide", 1f);
+                Assert.True(Dies(players[0], 0.5f));
+                Seconds(5.5f);
+                Assert.False(players[0].GetComponent<PlayerLife>().IsDead);
+                Assert.True(AtSpawnPoint(players[0]));
+                Assert.All(players.Skip(1), p => Assert.True(Distance(p, players[0].transform.position) > 1));
+            }
         }
 
         static string[] Console(params string[] lines)

@@ -81,11 +81,10 @@ namespace torvavan.headshot.Tests
     public class CombatTests : CombatSceneTest
     {
         [Fact]
-        public void AKillLeavesEffectsScrapAndACorpseCameraThenRespawnsAtAFreePointOneStageDown()
+        public void AKillLeavesEffectsScrapAndACorpseCameraThenRespawnsAtASpawnPointOneStageDown()
         {
             var a = Host();
             var b = Join();
-            var taken = new[] { a.transform.position, b.transform.position };
             Walk(a, Scrap.All.Single().transform.position);
             var stages = a.GetComponent<Booster>().m_Stages;
             Assert.Same(stages[1], Stage(a));
@@ -118,7 +117,6 @@ namespace torvavan.headshot.Tests
             Seconds(5);
             Assert.False(a.GetComponent<PlayerLife>().IsDead);
             Assert.True(AtSpawnPoint(a));
-            Assert.DoesNotContain(taken, point => Vector3.Distance(point, a.transform.position) < 0.5f);
             Assert.Same(stages[0], Stage(a));
             Assert.True(Vector3.Distance(Camera.main.transform.position, a.transform.position) < 10);
         }
