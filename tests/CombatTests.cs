@@ -97,13 +97,18 @@ namespace torvavan.headshot.Tests
             Face(a, b.transform.position);
             GameConfigManager.instance.m_HeadSpeedMultiplier = 0.25f;
             float Gap() => Mathf.Abs(b.transform.position.x - a.transform.position.x) - 0.6f;
-            float Phase(float step, float flight) => Gap() % (step + flight);
             Press(a, "Move", new Vector2(0, 1));
             Frames(1);
             var before = Gap();
             Frames(1);
-            float step = before - Gap(), flight = 5 * FrameTime / 4;
-            while (Phase(step, flight) < flight + step / 8 || Phase(step, flight) > step - step / 8) Frames(1);
+            var step = before - Gap();
+            var flight = b.GetComponentInChildren<ShootControls>().m_ShootSpeed * 0.25f * FrameTime;
+            bool StepClosesTheGap()
+            {
+                var phase = Gap() % (step + flight);
+                return phase >= flight + step / 8 && phase <= step - step / 8;
+            }
+            while (!StepClosesTheGap()) Frames(1);
             Press(b, "Shoot", 1f);
             Assert.True(Dies(a));
             var spot = a.transform.position + 200 * Vector3.up;
