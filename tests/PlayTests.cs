@@ -163,6 +163,9 @@ namespace torvavan.headshot.Tests
             Type("Zoom -1");
             Frames(1);
             Near(start + new Vector3(0, 0, 0.2f), camera.position);
+            Type("Zoom 0");
+            Frames(1);
+            Near(start + new Vector3(0, 0, 0.2f), camera.position);
 
             Type("key Escape");
             Frames(1);
@@ -213,6 +216,8 @@ namespace torvavan.headshot.Tests
             Seconds(0.6f);
             Assert.False(life.IsDead);
             Assert.True(AtSpawnPoint(player));
+            Seconds(1);
+            Assert.Empty(Engine.Live<PlayerDeathEffects>());
         }
     }
 }

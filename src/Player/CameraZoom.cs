@@ -12,8 +12,8 @@ namespace torvavan.headshot.Player
 
         public void ZoomIn(InputAction.CallbackContext context)
         {
-            // A scroll value of 0 or below zooms in, so a zero reading also zooms.
-            if (context.ReadValue<float>() <= 0) Zoom(-1);
+            // A scroll value below 0 zooms in; a zero reading (the scroll's release) does nothing.
+            if (context.ReadValue<float>() < 0) Zoom(-1);
         }
 
         public void ZoomOut(InputAction.CallbackContext context)

@@ -31,9 +31,9 @@ namespace torvavan.headshot.Player
 
         private System.Collections.IEnumerator NotifyDeathEffectsWhenClipComplete()
         {
-            // Polls each frame until playback reaches the clip's end, then reports to the parent
+            // Polls each frame until playback stops at the clip's end, then reports to the parent
             // effects.
-            while (m_AudioSource.time < m_AudioSource.clip.length)
+            while (m_AudioSource.isPlaying)
             {
                 yield return null;
             }

@@ -201,7 +201,10 @@ namespace UnityEngine
         public static double dspTime => Time.timeAsDouble;
     }
 
-    /// <summary>Plays silently: its time runs with the frames up to the clip's length.</summary>
+    /// <summary>
+    /// Plays silently: its time runs with the frames up to the clip's length; a clip that does not
+    /// loop then stops and its time is 0 again, as in Unity.
+    /// </summary>
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
@@ -248,7 +251,7 @@ namespace UnityEngine
                 if (source.loop && source.clip.length > 0) source.m_Time %= source.clip.length;
                 else
                 {
-                    source.m_Time = source.clip.length;
+                    source.m_Time = 0;
                     source.isPlaying = false;
                 }
             }
