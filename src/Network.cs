@@ -119,8 +119,8 @@ namespace torvavan.headshot
             if (GetIpAddress(PlayerPrefs.GetString(Settings.Ip, defaultHost), ref ip))
             {
                 var port = PlayerPrefs.GetString(Settings.Port, "5407");
-                // ushort.Parse throws on a saved port that is non-numeric or above 65535.
-                m_Transport.SetConnectionData(ip, ushort.Parse(port), "0.0.0.0");
+                // A saved port that is not a number up to 65535 keeps the previous connection data too.
+                if (ushort.TryParse(port, out var portNumber)) m_Transport.SetConnectionData(ip, portNumber, "0.0.0.0");
             }
         }
 

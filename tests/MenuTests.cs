@@ -67,6 +67,14 @@ namespace torvavan.headshot.Tests
             Seconds(2.1f);
             Assert.True(IPAddress.IsLoopback(IPAddress.Parse(Transport.ConnectionData.Address)));
             Assert.Equal(6001, Transport.ConnectionData.Port);
+
+            // A port that is no number keeps the previous connection data, and hosting still starts.
+            Type("type Port 0");
+            Seconds(2.1f);
+            Type("type Port 70000");
+            Host();
+            Assert.True(NetworkManager.Singleton.IsListening);
+            Assert.Equal("70000", PlayerPrefs.GetString(Settings.Port));
         }
 
         [Fact]
@@ -84,12 +92,20 @@ namespace torvavan.headshot.Tests
             Assert.Equal(yaw + 10 * 0.1f * 2, player.transform.eulerAngles.y, 3);
             Assert.Equal(360 - 4 * 0.1f * 2 * 0.5f, head.m_Head.localEulerAngles.x, 3);
 
+            // A mouse moving steadily gives the same delta on consecutive frames; each one turns.
+            void Steadily(float x) { for (var i = 0; i < 2; i++) { Press(player, "Look", new Vector2(x, 0)); Frames(1); } }
+            Steadily(5);
+            Assert.Equal(yaw + 20 * 0.1f * 2, player.transform.eulerAngles.y, 3);
+
             Type("Shoot 1");
             Frames(1);
             var headYaw = head.transform.localEulerAngles.y;
             Type("Look 10 0");
             Frames(1);
             Assert.Equal(headYaw + 10 * 0.1f * 2, head.transform.localEulerAngles.y, 3);
+            Frames(1);
+            Steadily(5);
+            Assert.Equal(headYaw + 20 * 0.1f * 2, head.transform.localEulerAngles.y, 3);
         }
 
         [Fact]

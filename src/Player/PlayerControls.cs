@@ -96,9 +96,10 @@ namespace torvavan.headshot.Player
         public void Look(InputAction.CallbackContext context)
         {
             // Scaled on the client before sending, so the server never sees raw device deltas;
-            // horizontal and vertical are scaled separately.
+            // horizontal and vertical are scaled separately. The server uses each delta up once, so
+            // the same delta again is sent too; only a repeated zero is skipped.
             var cameraDelta = context.ReadValue<Vector2>() * m_CalculatedSensitivity;
-            if (cameraDelta != m_lastLookDelta)
+            if (cameraDelta != m_lastLookDelta || cameraDelta != Vector2.zero)
             {
                 SetLookAngleDeltaServerRpc(cameraDelta);
                 m_lastLookDelta = cameraDelta;

@@ -84,7 +84,7 @@ namespace torvavan.headshot.Player
         private NetworkVariable<Vector2> m_LookAngleDelta = new();
 
         /// <summary>
-        /// Last delta sent, so an unchanged look value does not trigger another RPC.
+        /// Last delta sent, so a zero after a zero does not trigger another RPC.
         /// </summary>
         private Vector2 m_lastLookDelta = new();
 
@@ -166,9 +166,9 @@ namespace torvavan.headshot.Player
             var lookAngleDelta =
                 context.ReadValue<Vector2>() * m_CalculatedSensitivity;
 
-            // Deltas are added up on the server, so only changed values are sent; holding a steady
-            // input sends one delta and the server keeps adding it each call until it changes.
-            if (lookAngleDelta != m_lastLookDelta)
+            // Deltas are added up on the server and used up each frame, so every non-zero delta is
+            // sent, the same one again included; only a repeated zero is skipped.
+            if (lookAngleDelta != m_lastLookDelta || lookAngleDelta != Vector2.zero)
             {
                 SetLookAngleDeltaServerRpc(lookAngleDelta);
 
