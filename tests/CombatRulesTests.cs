@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using torvavan.headshot.Game;
 using torvavan.headshot.Player;
+using Unity.Netcode;
 using UnityEngine;
 using Xunit;
 
@@ -75,6 +76,41 @@ namespace torvavan.headshot.Tests
                 Assert.True(AtSpawnPoint(players[0]));
                 Assert.All(players.Skip(1), p => Assert.True(Distance(p, players[0].transform.position) > 1));
             }
+        }
+
+        [Fact]
+        public void AKillDuringTheRoundEndDoesNotRestartTheNextRoundEarly()
+        {
+            RoundManager.instance.m_KillsToWin = 1;
+            RoundManager.instance.m_RoundEndDuration = 2;
+            var a = Host();
+            var b = Join();
+            var c = Join();
+            Shoot(b, a);
+            Assert.True(Dies(a));
+            Seconds(1);
+            Press(b, "Suicide", 1f); // a suicide counts a kill for the winner too
+            Seconds(1.2f);
+            Assert.False(RoundManager.instance.m_IsRoundEnd.Value);
+            Assert.True(AtSpawnPoint(c));
+            Press(c, "Move", new Vector2(0, 1));
+            Seconds(0.4f);
+            Press(c, "Move", Vector2.zero);
+            Seconds(1);
+            Assert.False(AtSpawnPoint(c));
+        }
+
+        [Fact]
+        public void AWinnerWhoLeavesAtTheRoundEndLeavesNoCameraFocusBehind()
+        {
+            RoundManager.instance.m_KillsToWin = 1;
+            Host();
+            var b = Join();
+            Press(b, "Suicide", 1f);
+            NetworkManager.Singleton.DisconnectClient(b.OwnerClientId);
+            Frames(2);
+            Assert.True(RoundManager.instance.m_IsRoundEnd.Value);
+            Assert.Empty(Engine.Live<CameraFocus>());
         }
 
         static string[] Console(params string[] lines)

@@ -37,9 +37,8 @@ namespace torvavan.headshot.Game
 
                 var playerData = killer.GetComponentInChildren<PlayerData>();
 
-                // Uses >= rather than ==, so kills landed while the round-end state is already set
-                // can start the round end again.
-                if (playerData.m_Kills.Value >= m_KillsToWin)
+                // A kill landed while the round end is already running does not start it again.
+                if (playerData.m_Kills.Value >= m_KillsToWin && !m_IsRoundEnd.Value)
                 {
                     OnRoundEnd(playerData);
                 }
@@ -95,6 +94,8 @@ namespace torvavan.headshot.Game
                 // The winner is looked up by the synced network object id, because a local object
                 // reference cannot be sent over the network.
                 var winner = PlayerData.All.Find(player => player.NetworkObjectId == m_WinnerId.Value);
+                // A winner who left, or is not spawned here yet, is looked for again next frame.
+                if (winner == null) return;
                 m_CameraFocusInstance = CameraFocus.Create(m_CameraFocusPrefab);
 
                 m_CameraFocusInstance.Attach(
@@ -165,12 +166,14 @@ namespace torvavan.headshot.Game
 
         /// <summary>
         /// Players respawn one at a time, two frames apart, so the respawns are spread over several
-        /// frames rather than all landing in one.
+        /// frames rather than all landing in one. A copy of the list is walked, because players may
+        /// join or leave meanwhile; one who left is skipped.
         /// </summary>
         private IEnumerator RespawnAllPlayers()
         {
-            foreach (var player in PlayerData.All)
+            foreach (var player in PlayerData.All.ToArray())
             {
+                if (player == null) continue;
                 player.GetComponent<PlayerLife>()?.RespawnPlayer();
                 player.GetComponentInChildren<Booster>().Downgrade(full: true);
                 yield return null;
