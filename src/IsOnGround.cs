@@ -68,6 +68,9 @@ namespace torvavan.headshot
 
         private void AdjustFloorContacts(int count)
         {
+            // Contact messages reach a disabled component too, so the client's copy returns here.
+            if (!IsServer) return;
+
             // Adding a negative count relies on unsigned wraparound to decrement.
             m_FloorContacts = (uint)(m_FloorContacts + count);
 

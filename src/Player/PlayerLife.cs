@@ -138,6 +138,8 @@ namespace torvavan.headshot.Player
                 return;
             }
 
+            // A client's prefab is its own, so its minimum duration is raised here as well.
+            EnsureDeathFxDoesntDestructBeforeDeathCameraCompletes();
             m_DeathFxInstance = Instantiate(m_DeathEffectsPrefab, transform.position, transform.rotation);
 
             m_DeathFxInstance.Init(m_PlayerData.m_Colour.Value, soundIndex, true);

@@ -15,8 +15,9 @@ namespace torvavan.headshot.Player.Boosting
 
         private void OnTriggerEnter(Collider other)
         {
-            // Pickup is decided on the server only, so two clients cannot both collect it.
-            if (IsServer == false) return;
+            // Pickup is decided on the server only, so two clients cannot both collect it; a
+            // collected scrap is disabled until its destroy lands, so it is collected once.
+            if (IsServer == false || enabled == false) return;
 
             if (other.CompareTag(Tags.Player))
             {
@@ -31,6 +32,7 @@ namespace torvavan.headshot.Player.Boosting
         {
             Instantiate(m_OnCollectPrefab, transform.position, transform.rotation).Spawn();
             booster.Upgrade();
+            enabled = false;
             // Destroying the spawned object on the server despawns it everywhere, which runs
             // OnNetworkDespawn and removes it from All.
             Destroy(gameObject);

@@ -99,6 +99,9 @@ namespace torvavan.headshot.Player.Farts
 
         private void OnTriggerStay(Collider other)
         {
+            // Only the server's copy knows its owner (Init runs there) and may add modifiers.
+            if (IsServer == false) return;
+
             var sniffer = other.GetComponent<Sniffer>();
 
             // The owner is compared by network object id, so the player who dropped the cloud is
