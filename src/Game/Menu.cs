@@ -237,8 +237,10 @@ namespace torvavan.headshot.Game
             m_Resolution.AddOptions(m_ResolutionOptions);
 
             var currentResolution = FormatResolution(ResolutionManager.instance.GetResolution());
-            // If the stored resolution is not in the list, FindIndex returns -1.
-            m_Resolution.value = m_Resolution.options.FindIndex(option => option.text == currentResolution);
+            // If the stored resolution is not in the list, FindIndex returns -1 and the selection is
+            // left as it is, so no other resolution is applied.
+            var index = m_Resolution.options.FindIndex(option => option.text == currentResolution);
+            if (index >= 0) m_Resolution.value = index;
         }
 
         string FormatResolution(Resolution resolution)

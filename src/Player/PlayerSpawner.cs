@@ -57,6 +57,19 @@ namespace torvavan.headshot.Player
         }
 
         /// <summary>
+        /// The network manager may outlive the spawner, so the approval callback is released here.
+        /// </summary>
+        void OnDestroy()
+        {
+            NetworkManager networkManager = NetworkManager.Singleton;
+
+            if (networkManager != null)
+            {
+                networkManager.ConnectionApprovalCallback -= ConnectionApprovalWithRandomSpawnPos;
+            }
+        }
+
+        /// <summary>
         /// Runs on every connection request, caps the player count at Network.instance.m_MaxPlayers
         /// and places the new player object at a free spawn point.
         /// </summary>
