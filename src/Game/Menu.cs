@@ -65,14 +65,14 @@ namespace torvavan.headshot.Game
             // those values fires the listeners added above.
             SetupResolutionDropdown();
 
-            m_ServerIpInput.text = PlayerPrefs.GetString("Ip", "play.game-host.example");
-            m_ServerPortInput.text = PlayerPrefs.GetString("Port", "5407");
+            m_ServerIpInput.text = PlayerPrefs.GetString(Settings.Ip, "play.game-host.example");
+            m_ServerPortInput.text = PlayerPrefs.GetString(Settings.Port, "5407");
             // Setting these texts fires the save listeners, which write the same value straight
             // back to PlayerPrefs.
-            m_SensitivityInput.text = $"{PlayerPrefs.GetFloat("Sensitivity", 1)}";
-            m_VerticalSensitivityInput.text = $"{PlayerPrefs.GetFloat("VerticalSensitivity", 1)}";
-            m_StatsToggle.isOn = PlayerPrefs.GetInt("ShowStats", 1) == 1;
-            m_VolumeSlider.value = PlayerPrefs.GetFloat("Volume", 0.5f);
+            m_SensitivityInput.text = $"{PlayerPrefs.GetFloat(Settings.Sensitivity, 1)}";
+            m_VerticalSensitivityInput.text = $"{PlayerPrefs.GetFloat(Settings.VerticalSensitivity, 1)}";
+            m_StatsToggle.isOn = PlayerPrefs.GetInt(Settings.ShowStats, 1) == 1;
+            m_VolumeSlider.value = PlayerPrefs.GetFloat(Settings.Volume, 0.5f);
         }
 
         public void ShowMenu()
@@ -182,12 +182,12 @@ namespace torvavan.headshot.Game
 
         void SaveSensitivity(string sensitivityStr)
         {
-            SetSensitivitySetting("Sensitivity", sensitivityStr, 1);
+            SetSensitivitySetting(Settings.Sensitivity, sensitivityStr, 1);
         }
 
         void SaveVerticalSensitivity(string sensitivityStr)
         {
-            SetSensitivitySetting("VerticalSensitivity", sensitivityStr, 0.5f);
+            SetSensitivitySetting(Settings.VerticalSensitivity, sensitivityStr, 0.5f);
         }
 
         /// <summary>
@@ -213,13 +213,13 @@ namespace torvavan.headshot.Game
 
         void SaveShowStats(bool showStats)
         {
-            PlayerPrefs.SetInt("ShowStats", showStats ? 1 : 0);
+            PlayerPrefs.SetInt(Settings.ShowStats, showStats ? 1 : 0);
             m_OnUpdate?.Invoke();
         }
 
         void SaveVolume(float volume)
         {
-            PlayerPrefs.SetFloat("Volume", volume);
+            PlayerPrefs.SetFloat(Settings.Volume, volume);
             m_OnUpdate?.Invoke();
         }
 

@@ -18,15 +18,15 @@ namespace torvavan.headshot.Game
 
         public void SetResolution(int width, int height)
         {
-            PlayerPrefs.SetInt("ResolutionWidth", width);
-            PlayerPrefs.SetInt("ResolutionHeight", height);
+            PlayerPrefs.SetInt(Settings.ResolutionWidth, width);
+            PlayerPrefs.SetInt(Settings.ResolutionHeight, height);
             RefreshResolutionFromSettings();
         }
 
         public void RefreshResolutionFromSettings()
         {
-            var width = PlayerPrefs.GetInt("ResolutionWidth", 1920);
-            var height = PlayerPrefs.GetInt("ResolutionHeight", 1080);
+            var width = PlayerPrefs.GetInt(Settings.ResolutionWidth, 1920);
+            var height = PlayerPrefs.GetInt(Settings.ResolutionHeight, 1080);
             Screen.SetResolution(width, height, Screen.fullScreenMode);
         }
 
@@ -38,8 +38,8 @@ namespace torvavan.headshot.Game
         {
             return new()
             {
-                width = PlayerPrefs.GetInt("ResolutionWidth", 1920),
-                height = PlayerPrefs.GetInt("ResolutionHeight", 1080),
+                width = PlayerPrefs.GetInt(Settings.ResolutionWidth, 1920),
+                height = PlayerPrefs.GetInt(Settings.ResolutionHeight, 1080),
             };
         }
     }

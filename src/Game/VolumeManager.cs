@@ -18,7 +18,7 @@ namespace torvavan.headshot.Game
 
         public float GetVolume()
         {
-            return m_Volume * PlayerPrefs.GetFloat("Volume", 0.5f);
+            return m_Volume * PlayerPrefs.GetFloat(Settings.Volume, 0.5f);
         }
     }
 }

@@ -224,8 +224,8 @@ namespace torvavan.headshot.Player
 
         private void UpdateSensitivityFromSettings()
         {
-            var sensitivity = PlayerPrefs.GetFloat("Sensitivity", 0.5f);
-            var verticalSensitivity = PlayerPrefs.GetFloat("VerticalSensitivity", 1f);
+            var sensitivity = PlayerPrefs.GetFloat(Settings.Sensitivity, 0.5f);
+            var verticalSensitivity = PlayerPrefs.GetFloat(Settings.VerticalSensitivity, 1f);
             // Example: 0.1 base, sensitivity 0.5, vertical 1 gives (0.05, 0.05).
             m_CalculatedSensitivity = m_ControlsSensitivity * sensitivity * new Vector2(1f, verticalSensitivity);
         }

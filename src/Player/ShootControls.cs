@@ -194,8 +194,8 @@ namespace torvavan.headshot.Player
         
         private void UpdateSensitivityFromSettings()
         {
-            var sensitivity = PlayerPrefs.GetFloat("Sensitivity", .5f);
-            var verticalSensitivity = PlayerPrefs.GetFloat("VerticalSensitivity", 1);
+            var sensitivity = PlayerPrefs.GetFloat(Settings.Sensitivity, .5f);
+            var verticalSensitivity = PlayerPrefs.GetFloat(Settings.VerticalSensitivity, 1);
             
             // With defaults: 0.1 * 0.5 * (1, 1) = (0.05, 0.05) per input unit.
             m_CalculatedSensitivity = m_ControlsSensitivity * sensitivity * new Vector2(1, verticalSensitivity);
