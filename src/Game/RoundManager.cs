@@ -128,13 +128,9 @@ namespace torvavan.headshot.Game
             StartCoroutine(RestartRoundAfterDelay(m_RoundEndDuration));
         }
 
-        /// <summary>
-        /// The parameter hides the field of the same name; the duration is the value passed in by
-        /// the caller.
-        /// </summary>
-        private IEnumerator RestartRoundAfterDelay(uint m_RoundEndDuration)
+        private IEnumerator RestartRoundAfterDelay(uint duration)
         {
-            yield return new WaitForSeconds(m_RoundEndDuration);
+            yield return new WaitForSeconds(duration);
 
             RestartRound();
         }

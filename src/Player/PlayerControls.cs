@@ -162,7 +162,6 @@ namespace torvavan.headshot.Player
 
         private void UpdateServer()
         {
-            var cameraHorisontalSign = 0;
             // Freezes animation while blocked, including after death and at round end.
             m_Animator.enabled = !IsBlocked();
 
@@ -172,7 +171,7 @@ namespace torvavan.headshot.Player
 
             if (!IsBlocked())
             {
-                var rotationDelta = (cameraHorisontalSign != 0? 1: -1) * m_LookAngleDelta.Value.y * Vector3.right;
+                var rotationDelta = -m_LookAngleDelta.Value.y * Vector3.right;
 
                 m_Head.Rotate(rotationDelta);
                 m_Body.Rotate(new Vector3(0, m_LookAngleDelta.Value.x, 0));

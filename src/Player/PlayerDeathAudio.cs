@@ -40,7 +40,7 @@ namespace torvavan.headshot.Player
             var deathEffects = GetComponentInParent<PlayerDeathEffects>();
             if (deathEffects != null)
             {
-                deathEffects.DeathAudioStpped();
+                deathEffects.DeathAudioStopped();
             }
         }
     }

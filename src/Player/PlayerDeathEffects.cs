@@ -50,7 +50,7 @@ namespace torvavan.headshot.Player
             OnEffectFinished();
         }
 
-        public void DeathAudioStpped()
+        public void DeathAudioStopped()
         {
             OnEffectFinished();
         }

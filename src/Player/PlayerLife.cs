@@ -85,9 +85,7 @@ namespace torvavan.headshot.Player
         [ServerRpc]
         public void SuicideServerRpc()
         {
-            NetworkManager networkManager = NetworkManager;
-
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }
@@ -131,9 +129,7 @@ namespace torvavan.headshot.Player
         [ClientRpc]
         void SpawnDeathFxClientRpc(int soundIndex)
         {
-            NetworkManager networkManager = NetworkManager;
-
-            if (networkManager == null || !networkManager.IsListening)
+            if (NetworkManager == null || !NetworkManager.IsListening)
             {
                 return;
             }

@@ -51,9 +51,7 @@ namespace torvavan.headshot.Player
         {
             instance = this;
 
-            NetworkManager networkManager = NetworkManager.Singleton;
-
-            networkManager.ConnectionApprovalCallback += ConnectionApprovalWithRandomSpawnPos;
+            NetworkManager.Singleton.ConnectionApprovalCallback += ConnectionApprovalWithRandomSpawnPos;
         }
 
         /// <summary>

@@ -295,21 +295,19 @@ namespace torvavan.headshot.Player
             {
                 if (IsBlocked() == false)
                 {
-                    var flip = false;
-
                     // Horizontal look (x) yaws the head base and vertical look (y) pitches the
                     // head; y is negated so moving up tilts the head up.
-                    var upDown =
+                    var leftRight =
                         new Vector3(0, m_LookAngleDelta.Value.x, 0);
 
-                    var leftRight =
-                        new Vector3((flip ? 1 : -1) * m_LookAngleDelta.Value.y, 0, 0);
+                    var upDown =
+                        new Vector3(-m_LookAngleDelta.Value.y, 0, 0);
 
                     m_HeadBase.localEulerAngles +=
-                        upDown;
+                        leftRight;
 
                     m_Head.localEulerAngles +=
-                        leftRight;
+                        upDown;
 
                     var moveSpeed = m_PlayerModifiers.m_MovementMultiplier;
 
@@ -423,14 +421,14 @@ namespace torvavan.headshot.Player
 
             // Head-on only: if they launched earlier the victim survives. An unlaunched head holds
             // double.MaxValue and so never wins.
-            var theirSprayedFirst = isHeadshot && theirHead.m_ShootTime?.Value < m_ShootTime.Value;
+            var theyShotFirst = isHeadshot && theirHead.m_ShootTime?.Value < m_ShootTime.Value;
 
             Debug.Log($"{ourLife.m_PlayerData.m_PlayerName.Value} hit {killedLife.m_PlayerData.m_PlayerName.Value} " +
                       $"| headshot: {isHeadshot} " +
                       $"| they shot: {theirHead.m_ShootTime?.Value} | we shot: {m_ShootTime.Value} " +
-                      $"| they win: {theirSprayedFirst}");
+                      $"| they win: {theyShotFirst}");
 
-            if (theirSprayedFirst == false)
+            if (theyShotFirst == false)
             {
                 killedLife.Kill(NetworkObject);
             }

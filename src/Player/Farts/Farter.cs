@@ -51,12 +51,11 @@ namespace torvavan.headshot.Player.Farts
         }
 
         /// <summary>
-        /// The parameter shadows the field, so each fart keeps the lifetime in force when it was
-        /// released.
+        /// Each fart keeps the lifetime in force when it was released.
         /// </summary>
-        private System.Collections.IEnumerator DestroyFartAfter(Fart fart, float m_FartLifetime)
+        private System.Collections.IEnumerator DestroyFartAfter(Fart fart, float lifetime)
         {
-            yield return new WaitForSeconds(m_FartLifetime);
+            yield return new WaitForSeconds(lifetime);
             Destroy(fart.gameObject);
         }
     }
